@@ -36,6 +36,21 @@ namespace IxveTor
             "Undo", "Redo", "On", "Off", "Thin", "Medium", "Thick", "VeryThick", "Minimize", "Maximize", "Restore",
             "Close" };
 
+        public MainViewModel(MainWindow mainWindow)
+        {
+            this.mainWindow = mainWindow;
+            recordManager = RecordManager.Current;
+            historyManager = new HistoryManager(AppSettings.HistoryFilePath);
+            historyItems = historyManager.HistoryItems;
+            panelBrush = new SolidColorBrush(Color.FromArgb(0x00, 0x00, 0x00, 0x00));
+            panelLightBrush = new SolidColorBrush(Color.FromArgb(0x40, 0xff, 0xff, 0xff));
+
+            recordManager.ProcessStopped += OnRecordProcessStopped;
+            recordManager.ProcessStepChanged += OnRecordProcessStepChanged;
+            recordManager.ProcessTerminated += OnRecordTerminated;
+            recordManager.ProcessOverloaded += OnRecordOverloaded;
+        }
+
         #region ICommands
 
         static readonly ICommand setVideoRecorderCommand = new RoutedCommand("VideoRecorder", typeof(MainViewModel));
@@ -128,7 +143,7 @@ namespace IxveTor
         public AreaSelectMode AreaMode { get; private set; }
         public bool IsFullScreen => AreaMode == AreaSelectMode.FullScreen;
         public bool IsCustom => AreaMode >= AreaSelectMode.Custom;
-        public bool IsAround => AreaMode >= AreaSelectMode.Around;
+        public bool IsAround => AreaMode >= AreaSelectMode.Around_Last;
 
         public string TitleArea
         {
@@ -166,7 +181,7 @@ namespace IxveTor
                 {
                     mainWindow.ShowMaskWindow(AreaSelectMode.Custom, Rect.Empty, false);
                 }
-                else if (AreaMode >= AreaSelectMode.LastRegion && AreaMode < AreaSelectMode.Around)
+                else if (AreaMode >= AreaSelectMode.LastRegion && AreaMode < AreaSelectMode.Around_Last)
                 {
                     if (AreaMode == AreaSelectMode.LastRegion)
                     {
@@ -252,7 +267,7 @@ namespace IxveTor
         {
             if (areaCode > 0)
             {
-                AreaMode = (AreaSelectMode)(areaCode == 1 ? AreaSelectMode.Specified : AreaSelectMode.Custom);
+                AreaMode = (AreaSelectMode)(areaCode == 1 ? AreaSelectMode.FullScreen : AreaSelectMode.Custom);
             }
 
             OnPropertiesChanged("IsFullScreen", "IsCustom", "TitleArea");
@@ -405,9 +420,9 @@ namespace IxveTor
         {
             PaintToolType oldType = PaintManager.Current.ToolType;
             PaintToolType toolType = (PaintToolType)Convert.ToInt32(e?.Parameter);
-            PaintManager.Current.ToolType = toolType == oldType ? PaintToolType.Idle : toolType;
+            PaintManager.Current.ToolType = toolType == oldType ? PaintToolType.None : toolType;
 
-            mainWindow.MaskWin.SetPaintingMode(PaintManager.Current.ToolType != PaintToolType.Idle);
+            mainWindow.MaskWin.SetPaintingMode(PaintManager.Current.ToolType != PaintToolType.None);
 
             OnPropertyChanged(oldType + "ToolChecked");
             OnPropertyChanged(PaintManager.Current.ToolType + "ToolChecked");
@@ -495,7 +510,7 @@ namespace IxveTor
             }
         }
 
-        public bool CanPauseResumeStop => CoreStatus != RecordingCoreStatus.Initializing &&
+        public bool CanPauseResumeStop => CoreStatus != RecordingCoreStatus.Idle &&
             CommandStatus == RecordingCommandStatus.WaitForCommand;
 
         public void StartRecording(object sender, ExecutedRoutedEventArgs e)
@@ -665,7 +680,7 @@ namespace IxveTor
                     newFileName = ShowDialogOnEnd();
                     if (newFileName.Length > 1)
                     {
-                        if(FileHelper.MoveFile(outputFilename, newFileName) != WError.ERROR_SUCCESS)
+                        if(FileHelper.MoveFile(outputFilename, newFileName) != FileOperationResult.Success)
                         {
                             MainWindow.StaticMainWin.Dispatcher.Invoke(() =>
                             {
@@ -732,7 +747,7 @@ namespace IxveTor
         {
             mainWindow.Dispatcher.Invoke(delegate()
             {
-                mainWindow.RecordingUIStatus = newStatus == RecordingCoreStatus.Working ? RecordingUIStatus.Recording : RecordingUIStatus.Pausing;
+                mainWindow.RecordingUIStatus = newStatus == RecordingCoreStatus.Working ? RecordingUIStatus.Recording : RecordingUIStatus.Paused;
 
                 OnPropertiesChanged("TitlePauseResume", "CanPauseResumeStop");
 

@@ -194,11 +194,11 @@ namespace IxveTor {
 
 			var sel = ResourceStringHelper.GetResourceString("SelectRegion");
 
-			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = sel, Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Specified });
+			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = sel, Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Custom });
 
 			var lst = ResourceStringHelper.GetResourceString("LastRegion");
 			var lcr = AppRecSettings.Settings.LastRegion;
-			var item = new System.Windows.Controls.MenuItem() { Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.SpecifiedLast };
+			var item = new System.Windows.Controls.MenuItem() { Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.LastRegion };
 			// The "last region" label shows the size saved in settings, for example "… - 800 x
 			// 600".
 			item.Header = string.Format("{0} - {1} x {2}", lst, lcr.Width, lcr.Height);
@@ -207,28 +207,28 @@ namespace IxveTor {
 			var mouseItem = new System.Windows.Controls.MenuItem() { Header = ResourceStringHelper.GetResourceString("AroundMouse") };
 			cm.Items.Add(mouseItem);
 
-			var mouseLastItem = new System.Windows.Controls.MenuItem() { Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.MouseLast };
+			var mouseLastItem = new System.Windows.Controls.MenuItem() { Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_Last };
 			// This label uses the same LastRegion size as the "last region" item above.
 			mouseLastItem.Header = string.Format("{0} - {1} x {2}", ResourceStringHelper.GetResourceString("LastCustom"), lcr.Width, lcr.Height);
 			mouseItem.Items.Add(mouseLastItem);
 
 			mouseItem.Items.Add(new System.Windows.Controls.Separator());
 
-			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1280 x 720 (720P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.MouseLast1280 });
-			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "854 x 480 (480P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.MouseLast854 });
-			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1024 x 768", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.MouseLast1024 });
-			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "800 x 600", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.MouseLast800 });
-			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 480", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.MouseLast640 });
-			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 360", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.MouseLast360 });
+			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1280 x 720 (720P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_720P });
+			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "854 x 480 (480P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_480P });
+			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1024 x 768", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_1024x768 });
+			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "800 x 600", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_800x600 });
+			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 480", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_640x480 });
+			mouseItem.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 360", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_640x360 });
 
 			cm.Items.Add(new System.Windows.Controls.Separator());
 
-			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1280 x 720 (720P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.SpecifiedFor1280 });
-			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "854 x 480 (480P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.SpecifiedFor854 });
-			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1024 x 768", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.SpecifiedFor1024 });
-			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "800 x 600", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.SpecifiedFor800 });
-			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 480", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.SpecifiedFor640 });
-			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 360", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.SpecifiedFor360 });
+			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1280 x 720 (720P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Fixed_720P });
+			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "854 x 480 (480P)", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Fixed_480P });
+			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "1024 x 768", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Fixed_1024x768 });
+			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "800 x 600", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Fixed_800x600 });
+			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 480", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Fixed_640x480 });
+			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = "640 x 360", Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Fixed_640x360 });
 
 			cm.IsOpen = true;
 		}
@@ -275,6 +275,7 @@ namespace IxveTor {
 			if (menu != null) {
 				// Opens a preview for the chosen camera and then marks the webcam input (index 1)
 				// as active in the view model.
+				AppRecSettings.Settings.WebcamDevice = menu.Header.ToString();
 				ShowWebcamWindow(true, menu.Header.ToString());
 				ViewModel.UpdateInput(1);
 			}
@@ -424,7 +425,7 @@ namespace IxveTor {
 
 		private void ListTab_MouseDown(object sender, MouseButtonEventArgs e) {
 			// Any sender other than the video or audio tab selects the screenshot list.
-			ViewModel.RecentListType = sender == VideoTab ? RecentListType.Video : sender == AudioTab ? RecentListType.Audio : RecentListType.Screen;
+			ViewModel.RecentListType = sender == VideoTab ? RecentListType.Videos : sender == AudioTab ? RecentListType.Audios : RecentListType.Screenshots;
 		}
 
 		private void ListRecords_SelectionChanged(object sender, SelectionChangedEventArgs e) {
@@ -475,7 +476,7 @@ namespace IxveTor {
 				MaskWin?.ViewModel.SwitchRecordingBrush(icoCounter);
 
 			} else if (mainUIStatus != RecordingUIStatus.Paused) {
-				if (TaskManager.IsActive && TaskManager.NextTask != null && TaskManager.NextTask.Status == TaskStatus.Waiting) {
+				if (TaskManager.IsActive && TaskManager.NextTask != null && TaskManager.NextTask.Status == TaskStatus.Queuing) {
 					// Countdown rule: more than 3 s left shows the remaining time; between 0 and 3
 					// s the task starts now; at or past the start time the task list is rechecked
 					// instead of starting late.
@@ -1003,7 +1004,7 @@ namespace IxveTor {
 					}
 					// With minimize chosen, the close is cancelled and the window goes to the
 					// tray, where a left click on the icon restores it.
-					if (AppRecSettings.Settings.MainFormCloseAction == MainFormCloseAction.MinimizeMainForm) {
+					if (AppRecSettings.Settings.MainFormCloseAction == AppCloseAction.MinimizeToTray) {
 						e.Cancel = true;
 						this.WindowState = WindowState.Minimized;
 						this.ShowInTaskbar = false;

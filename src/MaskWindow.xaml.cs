@@ -87,6 +87,10 @@ namespace IxveTor
             // init
             line_0.Stroke = line_1.Stroke = Brushes.Lime;
             line_0.Cursor = line_1.Cursor = Cursors.Cross;
+
+            // 绘图画布
+            PaintManager.Current.ActiveCanvas = PainterCanvas;
+            PaintManager.Current.TextInputer = TextInputer;
         }
 
         #region 录制区域
@@ -146,7 +150,7 @@ namespace IxveTor
                 PainterCanvas.Children.Add(line_0);
                 PainterCanvas.Children.Add(line_1);
             }
-            else if (recordMethod < AreaSelectMode.Around)
+            else if (recordMethod < AreaSelectMode.Around_Last)
             {
                 // 禁止不规范的 specified 值
                 bool specified = rect.Width > 0 && rect.Height > 0;
@@ -252,7 +256,7 @@ namespace IxveTor
             #endregion
 
             // 处于正常选择模式
-            if (ViewModel.UIStatus == RecordingUIStatus.Normal)
+            if (ViewModel.UIStatus == RecordingUIStatus.Recting)
             {
                 isDragging = true;
                 startPoint = pixelPt;// 记录开始的点
@@ -284,7 +288,7 @@ namespace IxveTor
             }
             #endregion
 
-            if (ViewModel.UIStatus == RecordingUIStatus.Normal)
+            if (ViewModel.UIStatus == RecordingUIStatus.Recting)
             {
                 if (isDragging)
                 {
@@ -407,7 +411,7 @@ namespace IxveTor
         // 取消调整大小
         void CancelRectResize()
         {
-            if (ViewModel.UIStatus == RecordingUIStatus.Normal)
+            if (ViewModel.UIStatus == RecordingUIStatus.Recting)
             {
                 screenImg = null;
                 ImgMagnifier.Visibility = Visibility.Collapsed;
@@ -907,7 +911,7 @@ namespace IxveTor
                 {
                     RecordManager.Current.RecordingRect = e.Key == Key.Return 
                         ? DeviceRecordingRect : Rect.Empty;
-                    mainWindow.ClearMaskWindow(false);
+                    mainWindow.ClearMaskWindow(true);
                     mainWindow.Show();
                     return;
                 }
@@ -922,7 +926,7 @@ namespace IxveTor
                     return;
                 }
 
-                if (ViewModel.UIStatus == RecordingUIStatus.Normal ||
+                if (ViewModel.UIStatus == RecordingUIStatus.Recting ||
                     isResizing || isMoving && (ViewModel.UIStatus == RecordingUIStatus.Resizing))
                 {
                     CancelRectResize();

@@ -8,7 +8,7 @@ using IxveTor.Native;
 namespace IxveTor
 {
     [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-    public delegate void LogCallback(StringBuilder message, int type);
+    public delegate void LogCallback([MarshalAs(UnmanagedType.LPWStr)] string message, int type);
 
     /// <summary>
     /// provides access to the unmanaged IxveTor.Core.dll libary...
@@ -113,6 +113,59 @@ namespace IxveTor
         static internal extern bool SetSuspendState(bool hiberate, bool forceCritical,
            bool disableWakeEvent);
 
+        [DllImport("shell32.dll", EntryPoint = "ShellExecuteW", CharSet = CharSet.Unicode)]
+        internal static extern IntPtr ShellExecute(IntPtr hwnd, string lpOperation, string lpFile,
+            string lpParameters, string lpDirectory, ShowCommands nShowCmd);
+
+        [DllImport("user32.dll", EntryPoint = "ShowWindow")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        internal static extern bool ShowWindow(IntPtr hWnd, ShowCommands nCmdShow);
+
+        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        internal static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll", EntryPoint = "FindWindowW", CharSet = CharSet.Unicode)]
+        internal static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
+
         #endregion
+
+        #region Existing Instance
+
+        /// <summary>
+        /// Restores the main window of the running instance and brings it to the front.
+        /// </summary>
+        internal static void BringOutExistInstance(System.Diagnostics.Process instance)
+        {
+            BringOutWindow(instance.MainWindowHandle);
+        }
+
+        /// <summary>
+        /// Restores the top-level window with this title (a window minimized to the tray has no
+        /// taskbar entry, so the process reports no main window) and brings it to the front.
+        /// </summary>
+        internal static void BringOutExistWindowByName(string windowTitle)
+        {
+            IntPtr hWnd = FindWindow(null, windowTitle);
+            if (hWnd != IntPtr.Zero)
+                BringOutWindow(hWnd);
+        }
+
+        private static void BringOutWindow(IntPtr hWnd)
+        {
+            ShowWindow(hWnd, ShowCommands.SW_RESTORE);
+            SetForegroundWindow(hWnd);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// nShowCmd values of ShowWindow and ShellExecute.
+    /// </summary>
+    internal enum ShowCommands
+    {
+        SW_SHOWNORMAL = 1,
+        SW_RESTORE = 9
     }
 }

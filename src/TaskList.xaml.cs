@@ -97,7 +97,7 @@ namespace IxveTor
                     if (task.Status == TaskStatus.Disabled)
                     {
                         task.Status = task.StartTime <= DateTime.Now ?
-                            TaskStatus.Completed : TaskStatus.Queuing;
+                            TaskStatus.Finished : TaskStatus.Queuing;
                     }
                 }
             );

@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Input;
+using IxveTor.UI;
 
 namespace IxveTor
 {
@@ -8,5 +10,12 @@ namespace IxveTor
         public static ICommand BuyNowCommand { get; private set; }
         public static ICommand RegisterCommand { get; private set; }
         public static ICommand SettingsCommand { get; private set; }
+
+        static UICommands()
+        {
+            BuyNowCommand = new RelayCommand(o => Process.Start(RegisterHelper.PurchaseUrl));
+            RegisterCommand = new RelayCommand(o => RegisterHelper.ShowRegisterForm(RegisterHelper.LastDaysLeft));
+            SettingsCommand = new RelayCommand(o => new SettingsDialog { Owner = MainWindow.StaticMainWin }.ShowDialog());
+        }
     }
 }

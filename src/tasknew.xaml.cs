@@ -166,6 +166,7 @@ namespace IxveTor
             this.LabelCompleteAction.Content = ResourceStringHelper.GetResourceString("CompleteAction");
 
             this.ComboArea.Items.Add(ResourceStringHelper.GetResourceString("FullScreen"));
+            this.ComboArea.Items.Add(ResourceStringHelper.GetResourceString("AllScreens"));
             this.ComboArea.Items.Add(ResourceStringHelper.GetResourceString("Custom"));
 
             this.ComboWebCam.Items.Add(ResourceStringHelper.GetResourceString("None"));
