@@ -186,7 +186,7 @@ namespace IxveTor {
 
 		/// <summary>
 		/// Every preset item sends an AreaSelectMode through SetRecAreaCommand; the top-level sizes
-		/// use the Specified* modes and the "around mouse" submenu uses the MouseLast* modes with
+		/// use the LastRegion and Fixed_* modes and the "around mouse" submenu uses the Around_* modes with
 		/// the same sizes.
 		/// </summary>
 		private void BtnRecCustom_DropDownClick(object sender, RoutedEventArgs e) {
@@ -275,7 +275,7 @@ namespace IxveTor {
 			if (menu != null) {
 				// Opens a preview for the chosen camera and then marks the webcam input (index 1)
 				// as active in the view model.
-				AppRecSettings.Settings.WebcamDevice = menu.Header.ToString();
+				AppRecSettings.Settings.WebcamDevice = RecordSettingsModel.Current.WebcamDevice = menu.Header.ToString();
 				ShowWebcamWindow(true, menu.Header.ToString());
 				ViewModel.UpdateInput(1);
 			}
