@@ -1,13 +1,11 @@
 /*
  * Lets JavaScriptSerializer turn JSON objects into dynamic objects: members are read by name,
- * nested objects and arrays are wrapped the same way, and a missing member reads as null.
+ * and a missing member reads as null.
  */
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Dynamic;
-using System.Linq;
 using System.Web.Script.Serialization;
 
 namespace IxveTor
@@ -41,25 +39,8 @@ namespace IxveTor
 
             public override bool TryGetMember(GetMemberBinder binder, out object result)
             {
-                object value;
-                dictionary.TryGetValue(binder.Name, out value);
-                result = Wrap(value);
+                dictionary.TryGetValue(binder.Name, out result);
                 return true;
-            }
-
-            public override IEnumerable<string> GetDynamicMemberNames()
-            {
-                return dictionary.Keys;
-            }
-
-            private static object Wrap(object value)
-            {
-                var inner = value as IDictionary<string, object>;
-                if (inner != null)
-                    return new DynamicJsonObject(inner);
-                if (value is ArrayList || value is object[])
-                    return ((IEnumerable)value).Cast<object>().Select(Wrap).ToList();
-                return value;
             }
         }
     }

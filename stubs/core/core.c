@@ -4,7 +4,7 @@
  * given into the output file as "key=value" text lines, and the step callback reports
  * Working (1), Paused (2) and Idle (0, once the file is closed).
  * Linux:   gcc -shared -fPIC -o libIxveTor.Core.so core.c
- * Windows: i686-w64-mingw32-gcc -shared -o IxveTor.Core.dll core.c -Wl,--kill-at
+ * Windows: x86_64-w64-mingw32-gcc -shared -o IxveTor.Core.dll core.c -Wl,--kill-at
  */
 #include <stdio.h>
 #include <stdint.h>
