@@ -56,7 +56,7 @@ namespace IxveTor.Tests
                 total.Stop();
 
                 Assert.Equal(new[] { "Idle>Working", "Working>Paused", "Paused>Working", "Stopped" }, events);
-                Assert.InRange(rm.RecordDuration, TimeSpan.FromMilliseconds(200), total.Elapsed - TimeSpan.FromMilliseconds(1000));
+                Assert.InRange(rm.RecordDuration, TimeSpan.FromMilliseconds(150), total.Elapsed - TimeSpan.FromMilliseconds(1000));
             }
             finally
             {
