@@ -482,6 +482,7 @@ namespace IxveTor
         {
             CancelPainting();
             PaintManager.Current.ClearAll();
+            OnPropertiesChanged("ThinWidthChecked", "MediumWidthChecked", "ThickWidthChecked", "VeryThickWidthChecked", "PaintColorBrush");
         }
 
         #endregion
