@@ -5,7 +5,7 @@
  * Refresh asks it to renew that data. GetScreenByPoint is the core: it finds the screen containing
  * a point, or else the nearest one by edge distance. The conversions then scale by that screen's
  * Scaling percentage, mostly through ScaleCoordinate. Logical-mode lookups test each screen's
- * NativeArea, and physical-mode lookups test its MonitorArea.
+ * MonitorArea, and physical-mode lookups test its NativeArea.
  */
 using System;
 using System.Collections.Generic;
@@ -178,7 +178,7 @@ namespace IxveTor
             // to the earlier screen.
             foreach (var item in ScreenHelper.Screens)
             {
-                var rect = mode == CoordinateMode.Logical ? item.NativeArea : item.MonitorArea;
+                var rect = mode == CoordinateMode.Logical ? item.MonitorArea : item.NativeArea;
                 if (rect.Contains(x, y))
                     return item;
             }
@@ -189,7 +189,7 @@ namespace IxveTor
             ScreenInfo nearestScreen = null;
             foreach (var item in ScreenHelper.Screens)
             {
-                var rect = mode == CoordinateMode.Logical ? item.NativeArea : item.MonitorArea;
+                var rect = mode == CoordinateMode.Logical ? item.MonitorArea : item.NativeArea;
                 // When x lies outside the rectangle horizontally, h is the distance to the nearer
                 // vertical edge; otherwise h is 0. The same holds for v along y. Example: a rect
                 // of 0..1920 by 0..1080 and the point (-50, 1200) give h 50, v 120 and distance
@@ -333,7 +333,7 @@ namespace IxveTor
         /// </summary>
         public static Point LogicalToDevice(Point pt)
         {
-            // The screen is found in logical mode, by NativeArea, and each axis is then scaled on
+            // The screen is found in logical mode, by MonitorArea, and each axis is then scaled on
             // its own with toDevice true.
             var screenInfo = GetScreenByPoint(pt, CoordinateMode.Logical);
             var x = ScaleCoordinate(pt.X, screenInfo, true, true);
@@ -357,7 +357,7 @@ namespace IxveTor
         /// </summary>
         public static Point DeviceToLogical(Point pt)
         {
-            // Device points are located by each screen's MonitorArea, in physical mode, before
+            // Device points are located by each screen's NativeArea, in physical mode, before
             // being scaled with toDevice false.
             var screenInfo = GetScreenByPoint(pt, CoordinateMode.Physical);
             var x = ScaleCoordinate(pt.X, screenInfo, true, false);
@@ -390,10 +390,11 @@ namespace IxveTor
 		public static Rect GetActiveScreenRect(CoordinateMode mode)
 		{
             // The cursor position comes from the native call and is matched in physical mode. The
-            // mode argument only decides which area of that screen is returned.
+            // mode argument only decides which area of that screen is returned: NativeArea for
+            // Physical, MonitorArea for Logical.
             NativeMethods.GetCursorPos(out PointStruct mousePoint);
             var nativeScreen = GetScreenByPoint(new Point(mousePoint.X, mousePoint.Y), CoordinateMode.Physical);
-            return mode != CoordinateMode.Logical ? nativeScreen.MonitorArea.ToRect() : nativeScreen.NativeArea.ToRect();
+            return mode != CoordinateMode.Logical ? nativeScreen.NativeArea.ToRect() : nativeScreen.MonitorArea.ToRect();
         }
         #endregion
     }

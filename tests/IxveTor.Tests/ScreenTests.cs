@@ -56,5 +56,21 @@ namespace IxveTor.Tests
             Assert.Same(primary, ScreenManager.GetScreenByPoint(-50, 1200, CoordinateMode.Logical));
             Assert.Same(scaled, ScreenManager.GetScreenByPoint(5000, 1700, CoordinateMode.Logical));
         }
+
+        [Fact]
+        public void PhysicalModeUsesDevicePixelsAndLogicalModeLogicalOnes()
+        {
+            // a primary at 150% and a 100% screen to its right
+            var scaledPrimary = new ScreenInfo { SystemName = @"\\.\DISPLAY1", IsPrimaryScreen = true, Scaling = 150,
+                NativeArea = new Rectangle(0, 0, 2880, 1620), MonitorArea = new Rectangle(0, 0, 1920, 1080) };
+            var right = new ScreenInfo { SystemName = @"\\.\DISPLAY2", Scaling = 100,
+                NativeArea = new Rectangle(2880, 0, 1920, 1080), MonitorArea = new Rectangle(1920, 0, 1920, 1080) };
+            ScreenHelper.Screens.Clear();
+            ScreenHelper.Screens.Add(scaledPrimary);
+            ScreenHelper.Screens.Add(right);
+
+            Assert.Same(scaledPrimary, ScreenManager.GetScreenByPoint(2500, 500, CoordinateMode.Physical));
+            Assert.Same(right, ScreenManager.GetScreenByPoint(2000, 500, CoordinateMode.Logical));
+        }
     }
 }
