@@ -624,9 +624,10 @@ namespace IxveTor {
 				ViewModel.StopRecording(sender, null);
 			}
 			// Setting exitRequested before Close lets MainWindow_Closing skip the close query and
-			// the minimize-to-tray action.
+			// the minimize-to-tray action. Closing at Background priority lets the stop that
+			// RecordManager posted (Normal priority) run first, while the mask still exists.
 			exitRequested = true;
-			Close();
+			Dispatcher.BeginInvoke(new Action(Close), DispatcherPriority.Background);
 		}
 
 		/// <summary>

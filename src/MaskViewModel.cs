@@ -194,6 +194,7 @@ namespace IxveTor
         /// </summary>
         public void StartCountdown()
         {
+            countdownTimer?.Stop();
             countdownSecs = 3;
             CountdownVisibility = Visibility.Visible;
             OnPropertyChanged("CountdownVisibility");
@@ -219,6 +220,11 @@ namespace IxveTor
             countdownTimer.Stop();
             CountdownVisibility = Visibility.Collapsed;
             OnPropertyChanged("CountdownVisibility");
+            // 录音时遮罩只为倒计时显示
+            if (mainViewModel.RecordingMode == RecordingMode.Audio)
+            {
+                maskWindow.Hide();
+            }
             mainViewModel.AfterCountdown();
         }
 

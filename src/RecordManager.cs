@@ -208,7 +208,9 @@ namespace IxveTor
         void SetWatermark()
         {
             var settings = AppRecSettings.Settings;
-            var mark = RegisterHelper.IsRegistered && settings.UseWatermark ? ReplaceCustomWatermark(settings.WatermarkFilePath) : null;
+            // 未注册时用程序自己的水印，注册后可换成自定义图片或不用
+            var mark = !RegisterHelper.IsRegistered ? Properties.Resources.rec_logo
+                : settings.UseWatermark ? ReplaceCustomWatermark(settings.WatermarkFilePath) : null;
             if (mark == null)
             {
                 NativeMethods.SetVideoWaterMark(null, 0, 0, 0, 0, 0);

@@ -99,7 +99,7 @@ namespace IxveTor
             dialog.ShowDialog();
             if (daysLeft <= 0 && !IsRegistered)
             {
-                Application.Current.Shutdown();
+                MainWindow.StaticMainWin.MIExit_Click(null, null);
             }
         }
     }

@@ -25,7 +25,7 @@ namespace IxveTor.Tests
         }
 
         [Fact]
-        public void RecordingGivesStepsThenFileWithRegionAndMicrophone()
+        public void RecordingGivesStepsThenFileWithRegionMicrophoneAndTrialWatermark()
         {
             var dir = UseTempOutputPath();
             AppRecSettings.Settings.VideoCodec = VideoCodec.mov;
@@ -74,6 +74,9 @@ namespace IxveTor.Tests
             Assert.Contains("speaker=0", lines);
             Assert.Contains("microphone=1", lines);
             Assert.Contains("micDevice=Line In (Stand-in Audio)", lines);
+            // not registered: the program's own watermark
+            var logo = Properties.Resources.rec_logo;
+            Assert.Contains(lines, l => l.StartsWith("watermark=") && l.EndsWith("," + logo.Width + "," + logo.Height));
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Licence, online log, logon and update check against the stand-in server (stubs/server) that
-// test-dev.sh starts; its URL is in IXVETOR_SERVER_URL and its data folder in IXVETOR_SERVER_DATA.
+// test.sh starts; its URL is in IXVETOR_SERVER_URL and its data folder in IXVETOR_SERVER_DATA.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
