@@ -8,8 +8,8 @@ using System.Windows.Input;
 namespace IxveTor.UI
 {
     /// <summary>
-    /// A window with menu links, title links and the page of the selected page link above its
-    /// content.
+    /// A window that draws its own title row (title, menu links, title links and the caption
+    /// buttons) and the page of the selected page link above its content.
     /// </summary>
     public class AvalonWindow : Window
     {
@@ -28,6 +28,11 @@ namespace IxveTor.UI
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(AvalonWindow), new FrameworkPropertyMetadata(typeof(AvalonWindow)));
             CommandManager.RegisterClassCommandBinding(typeof(AvalonWindow), new CommandBinding(NavigateLinkCommand, OnNavigateLink, OnCanNavigateLink));
+            // the caption buttons of the template
+            CommandManager.RegisterClassCommandBinding(typeof(AvalonWindow), new CommandBinding(SystemCommands.MinimizeWindowCommand, (s, e) => SystemCommands.MinimizeWindow((Window)s)));
+            CommandManager.RegisterClassCommandBinding(typeof(AvalonWindow), new CommandBinding(SystemCommands.MaximizeWindowCommand, (s, e) => SystemCommands.MaximizeWindow((Window)s)));
+            CommandManager.RegisterClassCommandBinding(typeof(AvalonWindow), new CommandBinding(SystemCommands.RestoreWindowCommand, (s, e) => SystemCommands.RestoreWindow((Window)s)));
+            CommandManager.RegisterClassCommandBinding(typeof(AvalonWindow), new CommandBinding(SystemCommands.CloseWindowCommand, (s, e) => SystemCommands.CloseWindow((Window)s)));
         }
 
         public AvalonWindow()
