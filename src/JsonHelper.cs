@@ -42,12 +42,13 @@ namespace IxveTor
         {
             get
             {
-                // The serializer is created on first use and then reused, so the converter is
-                // registered only once.
+                // The serializer is created on first use and then reused. It is stored only after
+                // its converter is registered, so no other thread can take it without one.
                 if (serializer == null)
                 {
-                    serializer = new JavaScriptSerializer();
-                    serializer.RegisterConverters(new[] { new DynamicJsonConverter() });
+                    var created = new JavaScriptSerializer();
+                    created.RegisterConverters(new[] { new DynamicJsonConverter() });
+                    serializer = created;
                 }
                 return serializer;
             }

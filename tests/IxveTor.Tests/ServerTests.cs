@@ -29,9 +29,6 @@ namespace IxveTor.Tests
         {
             var served = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(File.ReadAllText(Path.Combine(ServerData, "update.json")));
             AppRecSettings.Settings.AutoCheckUpdate = true;
-            // Online logs that earlier tests left running end first: JsonHelper.Serializer is not
-            // safe to build from two threads at once.
-            DebugHelper.WaitForOnlineLog();
 
             await UpdateHelper.CheckUpdate();
 
