@@ -65,8 +65,7 @@ namespace IxveTor
         
         public static void SendOnlineLog(string message, int logType)
         {
-            CleanFinishedTasks();
-            tasks.Add(TaskHelper.Run(() =>
+            Task task = TaskHelper.Run(() =>
             {
                 LogHelper.CommitLog(new Dictionary<string, string>
                 {
@@ -75,7 +74,12 @@ namespace IxveTor
                     {"msg", message},
                     {"token", AppSettings.CurrentAppVersion + "-" + AppRecSettings.Settings.LicenseCode},
                 });
-            }));
+            });
+            lock (tasks)
+            {
+                CleanFinishedTasks();
+                tasks.Add(task);
+            }
         }
 
         public static void WriteException(string exception, string message = "Exception")
@@ -92,7 +96,12 @@ namespace IxveTor
         
         public static void WaitForOnlineLog()
         {
-            Task.WaitAll(tasks.ToArray());
+            Task[] pending;
+            lock (tasks)
+            {
+                pending = tasks.ToArray();
+            }
+            Task.WaitAll(pending);
         }
 
         private static void CleanFinishedTasks()

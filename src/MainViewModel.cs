@@ -613,12 +613,12 @@ namespace IxveTor
 
         public void StopRecording(object sender, ExecutedRoutedEventArgs e)
         {
-            mainWindow.Cursor = Cursors.Wait;
-
             if (!mainWindow.RecordingOrPaused)
             {
                 return;
             }
+
+            mainWindow.Cursor = Cursors.Wait;
 
             RecordManager.Current.StopCapture();
 
@@ -687,6 +687,7 @@ namespace IxveTor
                             {
                                 AvalonDialog.ShowResourceMessage("ResultFileNotFound");
                             });
+                            newFileName = outputFilename;
                         }
                     }
                     else
@@ -1116,6 +1117,7 @@ namespace IxveTor
                         AppRecSettings.Settings.ScreenshotFormat == ScreenshotFormat.jpg ? System.Drawing.Imaging.ImageFormat.Jpeg :
                         System.Drawing.Imaging.ImageFormat.Bmp;
                     screenShotBitmap.Save(path, format);
+                    screenShotBitmap.Dispose();
 
                     AddToHistory(path, TimeSpan.MinValue, selectedRect, 2);
                     OnPropertyChanged("RecentItems");

@@ -137,6 +137,7 @@ namespace IxveTor
 
                 // 自定义区域模式 截取桌面 指指定模式放大镜显示
                 Rectangle rectBmp = ScreenManager.VirtualPhysicalScreen.ToRectangle();
+                screenImg?.Dispose();
                 screenImg = new Bitmap(rectBmp.Width, rectBmp.Height);
                 using (Graphics g = Graphics.FromImage(screenImg))
                 {
@@ -377,6 +378,7 @@ namespace IxveTor
                 // 在 Normal 模式下停留过才释放 Magnifier，而 Resizing 模式不会。
                 if (isDragging)
                 {
+                    screenImg?.Dispose();
                     screenImg = null;
                     ImgMagnifier.Visibility = Visibility.Collapsed;
                     PainterCanvas.Children.Remove(line_0);
@@ -413,6 +415,7 @@ namespace IxveTor
         {
             if (ViewModel.UIStatus == RecordingUIStatus.Recting)
             {
+                screenImg?.Dispose();
                 screenImg = null;
                 ImgMagnifier.Visibility = Visibility.Collapsed;
                 PainterCanvas.Children.Remove(line_0);
@@ -871,9 +874,11 @@ namespace IxveTor
                 g.DrawEllipse(System.Drawing.Pens.White, 0, 0, 119, 119);
                 g.DrawEllipse(System.Drawing.Pens.Black, 1, 1, 117, 117);
             }
+            bmpMagn.Dispose();
 
             // 显示位图
             IntPtr hbmp = bmp.GetHbitmap();
+            bmp.Dispose();
             BitmapSource image = Imaging.CreateBitmapSourceFromHBitmap(hbmp, IntPtr.Zero,
                 Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             NativeMethods.DeleteObject(hbmp);

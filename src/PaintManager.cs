@@ -239,7 +239,7 @@ namespace IxveTor
                 Canvas.SetTop(ele, CurrentTool.Position.Y);
                 ActiveCanvas.Children.Add(ele);
             }
-            drawing = true;
+            drawing = CurrentTool != null;
         }
 
         /// <summary>

@@ -61,9 +61,11 @@ namespace IxveTor
         {
             try
             {
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"Software\PrireVel Screen Recorder", false);
-                object regValue = regKey.GetValue("DetailLog");
-                return (Convert.ToInt32(regValue) == 1);
+                using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"Software\PrireVel Screen Recorder", false))
+                {
+                    object regValue = regKey.GetValue("DetailLog");
+                    return (Convert.ToInt32(regValue) == 1);
+                }
             }
             catch
             {
@@ -75,13 +77,15 @@ namespace IxveTor
         {
             try
             {
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"Software\PrireVel Screen Recorder", false);
-                object regValue = regKey.GetValue("InstallLanguage");
-                if (regValue == null)
+                using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(@"Software\PrireVel Screen Recorder", false))
                 {
-                    return "en-US";
+                    object regValue = regKey?.GetValue("InstallLanguage");
+                    if (regValue == null)
+                    {
+                        return "en-US";
+                    }
+                    return regValue.ToString().Replace('_', '-');
                 }
-                return regValue.ToString().Replace('_', '-');
             }
             catch
             {

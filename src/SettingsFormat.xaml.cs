@@ -112,6 +112,7 @@ namespace IxveTor
             var enabled = CheckUseWatermark.IsChecked.Value;
 
             RecordSettingsModel.Current.UseWatermark = enabled;
+            InputWatermarkFile.IsEnabled = enabled;
             ButtonSelectImage.IsEnabled = enabled;
             ComboWatermarkPosition.IsEnabled = enabled;
             SliderWatermarkAlpha.IsEnabled = enabled;

@@ -105,7 +105,7 @@ namespace IxveTor
             if (AutoStopSettings.Duration < TimeSpan.FromSeconds(5))
                 AutoStopSettings.Duration = TimeSpan.FromSeconds(5);
             UpdateCheckStatus();
-            ComboCompleteAction.SelectedIndex = 0;
+            ComboCompleteAction.SelectedIndex = (int)AutoStopSettings.CompleteAction;
         }
 
         private void InitLabels()

@@ -227,6 +227,7 @@ namespace IxveTor
                     else
                     {
                         var title = ResourceStringHelper.GetResourceString("Custom") + " - " + this.CurrentTask.RecordingRect.ToString();
+                        this.ClearAddedAreaItems();
                         this.ComboArea.Items.Add(title);
                         this.ComboArea.SelectedIndex = 3;
                     }

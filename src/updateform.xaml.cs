@@ -83,10 +83,14 @@ namespace IxveTor
         private void StartDownload()
         {
             this.LabelDownload.Content = ResourceStringHelper.GetResourceString("Downloading") + "...";
+            if (this.localTempPath != null)
+            {
+                File.Delete(this.localTempPath);
+            }
             this.localTempPath = Path.GetTempFileName();
             this.startTime = DateTime.Now;
             this.status = ResourceStringHelper.GetResourceString("Downloading");
-            if (this.retryCount < 1)
+            if (this.retryCount < 1 || this.startTimer == null)
             {
                 this.PanelDownload.Visibility = System.Windows.Visibility.Visible;
                 this.startTimer = new Timer(new TimerCallback(this.StartTimerOnTick), null, 0, 1000);
@@ -123,12 +127,13 @@ namespace IxveTor
                     this.totalBytes,
                     this.GetSpeedStr()
                 });
-                this.ProgressDownload.Value = (double)(this.receivedBytes * 100L / this.totalBytes);
+                this.ProgressDownload.Value = this.totalBytes > 0 ? (double)(this.receivedBytes * 100L / this.totalBytes) : 0.0;
             });
         }
 
         private void DownloadFile(string remotePath, string localPath)
         {
+            this.webClient?.Dispose();
             this.webClient = new WebClient();
             this.webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.OnDownloadProgressChanged);
             this.webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(this.OnDownloadFileCompleted);
@@ -146,6 +151,8 @@ namespace IxveTor
         {
             if (e.Cancelled)
             {
+                this.startTimer.Dispose();
+                File.Delete(this.localTempPath);
                 base.Dispatcher.Invoke(delegate
                 {
                     this.ParentDialog.CloseCommand.Execute(MessageBoxResult.Yes);
@@ -213,6 +220,8 @@ namespace IxveTor
                 this.StartDownload();
                 return;
             }
+            this.startTimer?.Dispose();
+            File.Delete(this.localTempPath);
             base.Dispatcher.Invoke(delegate
             {
                 AvalonDialog.ShowResourceMessage("DownloadManual");
