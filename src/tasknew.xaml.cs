@@ -43,6 +43,24 @@ namespace IxveTor
             this.CurrentTask = (RecordingTask)task.Clone();
             this.CurrentTask.Status = TaskStatus.Queuing;
 
+            // show the task's saved choices; each selection handler writes back the same value.
+            if (this.CurrentTask.RecordingRect == new Rect(0, 0, SystemParameters.VirtualScreenWidth, SystemParameters.VirtualScreenHeight))
+            {
+                this.ComboArea.SelectedIndex = 1;
+            }
+            else if (!this.CurrentTask.RecordingRect.IsEmpty)
+            {
+                this.ComboArea.Items.Add(ResourceStringHelper.GetResourceString("Custom") + " - " + this.CurrentTask.RecordingRect.ToString());
+                this.ComboArea.SelectedIndex = 3;
+            }
+            int webCamIndex = this.ComboWebCam.Items.IndexOf(this.CurrentTask.WebCamName);
+            if (this.CurrentTask.UseWebCam && webCamIndex > 0)
+            {
+                this.ComboWebCam.SelectedIndex = webCamIndex;
+            }
+            this.ComboAudio.SelectedIndex = (this.CurrentTask.UseSpeaker ? 1 : 0) + (this.CurrentTask.UseMicrophone ? 2 : 0);
+            this.ComboCompleteAction.SelectedIndex = (int)this.CurrentTask.CompleteAction;
+
             DataContext = this;
         }
 
