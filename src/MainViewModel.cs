@@ -267,7 +267,7 @@ namespace IxveTor
         {
             if (areaCode > 0)
             {
-                AreaMode = (AreaSelectMode)(areaCode == 1 ? AreaSelectMode.FullScreen : AreaSelectMode.Custom);
+                AreaMode = areaCode == 1 ? AreaSelectMode.FullScreen : AreaSelectMode.Custom;
             }
 
             OnPropertiesChanged("IsFullScreen", "IsCustom", "TitleArea");
@@ -352,9 +352,9 @@ namespace IxveTor
             SetRecentListVisible(false);
         }
         
-        public void UpdateInput(int inputer)
+        public void UpdateInput(int input)
         {
-            switch (inputer)
+            switch (input)
             {
                 case 1:
                     UseWebCam = true;
@@ -540,17 +540,17 @@ namespace IxveTor
                     mainWindow.ShowMaskWindow(AreaSelectMode.Specified, AppRecSettings.Settings.LastRegion, false);
                 }
 
-                var newWidth = new Duration(TimeSpan.FromSeconds(0.2));
+                var animationDuration = new Duration(TimeSpan.FromSeconds(0.2));
                 if (RecordingMode == RecordingMode.Video)
                 {
                     mainWindow.PanelArea.Margin = new Thickness(0, 10, 0, 10);
                 	mainWindow.PanelPaint.Margin = new Thickness(10, 10, 10, 10);
 
-                    mainWindow.PanelArea.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 0, newWidth));
-                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 150, newWidth));
+                    mainWindow.PanelArea.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 0, animationDuration));
+                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 150, animationDuration));
                 }
-                mainWindow.PanelRec.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(100, 0, newWidth));
-                mainWindow.PanelStop.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 100, newWidth));
+                mainWindow.PanelRec.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(100, 0, animationDuration));
+                mainWindow.PanelStop.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 100, animationDuration));
                 SetRecentListVisible(false);
 
                 mainWindow.MaskWin.VerifyRecordingRect(IsFullScreen);
@@ -713,19 +713,17 @@ namespace IxveTor
 
             mainWindow.Dispatcher.Invoke(delegate()
             {
-                var milliseconds = 200;
-
-                Duration newWidth = new Duration(TimeSpan.FromSeconds(milliseconds / 1000.0));
+                var animationDuration = new Duration(TimeSpan.FromSeconds(0.2));
                 if (RecordingMode == RecordingMode.Video)
                 {
                     mainWindow.PanelArea.Margin = new Thickness(10, 10, 0, 10);
                     mainWindow.PanelPaint.Margin = new Thickness(10, 10, 0, 10);
 
-                    mainWindow.PanelArea.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 150, newWidth));
-                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 0, newWidth));
+                    mainWindow.PanelArea.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 150, animationDuration));
+                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 0, animationDuration));
                 }
-                mainWindow.PanelRec.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 100, newWidth));
-                mainWindow.PanelStop.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(100, 0, newWidth));
+                mainWindow.PanelRec.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 100, animationDuration));
+                mainWindow.PanelStop.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(100, 0, animationDuration));
                 SetRecentListVisible(true);
 
                 OnPropertiesChanged("CanPauseResumeStop", "TitleStop");
@@ -931,15 +929,15 @@ namespace IxveTor
 
         void UpdateRecentList()
         {
-            double mainHeight = ShowRecentList ? 156 : 400;
-            double toHeight = ShowRecentList ? 400 : 156;
+            double mainHeight = ShowRecentList ? MainWindow.MainWinHeight : 400;
+            double toHeight = ShowRecentList ? 400 : MainWindow.MainWinHeight;
             Duration animationPeriod = new Duration(TimeSpan.FromSeconds(0.2));
             DoubleAnimation animation = new DoubleAnimation(mainHeight, toHeight, animationPeriod);
             mainWindow.BeginAnimation(FrameworkElement.HeightProperty, animation);
             if (ShowRecentList && mainWindow.Top + 400 > SystemParameters.VirtualScreenHeight - 50)
             {
                 var top = mainWindow.Top;
-                toHeight = mainWindow.Top - 400 + 156;
+                toHeight = mainWindow.Top - 400 + MainWindow.MainWinHeight;
                 animation = new DoubleAnimation(top, toHeight, animationPeriod);
                 mainWindow.BeginAnimation(MainWindow.TopProperty, animation);
             }
@@ -1241,19 +1239,19 @@ namespace IxveTor
                 mainWindow.RecAudioLink.IsChecked = mode == RecordingMode.Audio;
                 mainWindow.CapScreenLink.IsChecked = mode == RecordingMode.Screenshot;
 
-                var newWidth = new Duration(TimeSpan.FromSeconds(0.2));
+                var animationDuration = new Duration(TimeSpan.FromSeconds(0.2));
 
                 if (mode == RecordingMode.Screenshot)
                 {
                     mainWindow.PanelPaint.Margin = new Thickness(10, 10, 10, 10);
-                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 150, newWidth));
-                    mainWindow.PanelInputs.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(310, 150, newWidth));
+                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(0, 150, animationDuration));
+                    mainWindow.PanelInputs.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(310, 150, animationDuration));
                 }
                 else if (!init && RecordingMode == RecordingMode.Screenshot)
                 {
                     mainWindow.PanelPaint.Margin = new Thickness(10, 10, 0, 10);
-                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 0, newWidth));
-                    mainWindow.PanelInputs.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 310, newWidth));
+                    mainWindow.PanelPaint.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 0, animationDuration));
+                    mainWindow.PanelInputs.BeginAnimation(FrameworkElement.WidthProperty, new DoubleAnimation(150, 310, animationDuration));
                 }
 
                 recordManager.RecordingMode = mode;

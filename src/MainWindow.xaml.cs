@@ -46,7 +46,7 @@ namespace IxveTor {
 		/// Height and margin assumed by RecalcPositionAndShow when deciding whether the window fits
 		/// below the recording area.
 		/// </summary>
-		const double MainWinHeight = 156;
+		public const double MainWinHeight = 156;
 		const double MenuHeight = 10;
 		/// <summary>
 		/// Lower bound for CalcWebCamRect's halving loop: the webcam size is never halved once its
@@ -176,9 +176,9 @@ namespace IxveTor {
 
 			// Returns the screen whose bounds match the mask's current rectangle, or null for a
 			// custom area, so at most one screen item ends up checked.
-			var dri = ScreenManager.CheckDeviceRectIsFullScreen(MaskWin.DeviceRecordingRect);
+			var fullScreen = ScreenManager.CheckDeviceRectIsFullScreen(MaskWin.DeviceRecordingRect);
 			foreach (var scr in ScreenManager.Screens) {
-				cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = scr.SystemName, Command = MainViewModel.SetRecAreaCommand, CommandParameter = scr, IsChecked = scr.Equals(dri) });
+				cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = scr.SystemName, Command = MainViewModel.SetRecAreaCommand, CommandParameter = scr, IsChecked = scr.Equals(fullScreen) });
 			}
 
 			cm.IsOpen = true;
@@ -196,12 +196,12 @@ namespace IxveTor {
 
 			cm.Items.Add(new System.Windows.Controls.MenuItem() { Header = sel, Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Custom });
 
-			var lst = ResourceStringHelper.GetResourceString("LastRegion");
-			var lcr = AppRecSettings.Settings.LastRegion;
+			var lastRegionText = ResourceStringHelper.GetResourceString("LastRegion");
+			var lastRegion = AppRecSettings.Settings.LastRegion;
 			var item = new System.Windows.Controls.MenuItem() { Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.LastRegion };
 			// The "last region" label shows the size saved in settings, for example "… - 800 x
 			// 600".
-			item.Header = string.Format("{0} - {1} x {2}", lst, lcr.Width, lcr.Height);
+			item.Header = string.Format("{0} - {1} x {2}", lastRegionText, lastRegion.Width, lastRegion.Height);
 			cm.Items.Add(item);
 
 			var mouseItem = new System.Windows.Controls.MenuItem() { Header = ResourceStringHelper.GetResourceString("AroundMouse") };
@@ -209,7 +209,7 @@ namespace IxveTor {
 
 			var mouseLastItem = new System.Windows.Controls.MenuItem() { Command = MainViewModel.SetRecAreaCommand, CommandParameter = AreaSelectMode.Around_Last };
 			// This label uses the same LastRegion size as the "last region" item above.
-			mouseLastItem.Header = string.Format("{0} - {1} x {2}", ResourceStringHelper.GetResourceString("LastCustom"), lcr.Width, lcr.Height);
+			mouseLastItem.Header = string.Format("{0} - {1} x {2}", ResourceStringHelper.GetResourceString("LastCustom"), lastRegion.Width, lastRegion.Height);
 			mouseItem.Items.Add(mouseLastItem);
 
 			mouseItem.Items.Add(new System.Windows.Controls.Separator());
@@ -405,13 +405,13 @@ namespace IxveTor {
 		/// 200 the window moves to 200 − 156 − 20 = 24.
 		/// </summary>
 		public void RecalcPositionAndShow(Rect recordingRect) {
-			var crt = ScreenManager.PrimaryScreen.MonitorArea.ToRect();
-			double left = Math.Min(Math.Max(0, recordingRect.X + (recordingRect.Width - this.Width) / 2), crt.Right - this.Width);
+			var primaryArea = ScreenManager.PrimaryScreen.MonitorArea.ToRect();
+			double left = Math.Min(Math.Max(0, recordingRect.X + (recordingRect.Width - this.Width) / 2), primaryArea.Right - this.Width);
 			double top = recordingRect.Bottom + 20;
-			if (top + MainWinHeight + MenuHeight > crt.Height) {
+			if (top + MainWinHeight + MenuHeight > primaryArea.Height) {
 				// When the area starts too close to the top to fit the window above it, the window
 				// is pinned near the bottom of the monitor instead.
-				top = recordingRect.Top > MainWinHeight + 30 ? recordingRect.Top - MainWinHeight - 20 : crt.Height - MainWinHeight - 50;
+				top = recordingRect.Top > MainWinHeight + 30 ? recordingRect.Top - MainWinHeight - 20 : primaryArea.Height - MainWinHeight - 50;
 			}
 			// Removing any running animation on Top is needed, otherwise the animation would
 			// override the Top value set below.
@@ -482,8 +482,8 @@ namespace IxveTor {
 					// instead of starting late.
 					TimeSpan span = TaskManager.NextTask.StartTime - DateTime.Now;
 					if (span > TimeSpan.FromSeconds(3)) {
-						var sCon = TaskManager.GetShortString(span);
-						ViewModel.UpdateTaskCountdown(sCon);
+						var countdown = TaskManager.GetShortString(span);
+						ViewModel.UpdateTaskCountdown(countdown);
 
 					} else if (span > TimeSpan.Zero) {
 						StartRecordingByTask(TaskManager.NextTask);
@@ -819,8 +819,8 @@ namespace IxveTor {
 
 			// A saved region that matches a whole screen selects the full-screen area button (1);
 			// any other region selects the custom button (2).
-			var dri = ScreenManager.CheckDeviceRectIsFullScreen(AppRecSettings.Settings.LastRegion);
-			ViewModel.UpdateAreas(dri != null ? 1 : 2);
+			var fullScreen = ScreenManager.CheckDeviceRectIsFullScreen(AppRecSettings.Settings.LastRegion);
+			ViewModel.UpdateAreas(fullScreen != null ? 1 : 2);
 
 			Activate();
 			// 置顶保持活动

@@ -41,7 +41,7 @@ namespace IxveTor
         Bitmap screenImg;
 
         // 辅助线
-        readonly Line line_0 = new Line(), line_1 = new Line();
+        readonly Line horizontalLine = new Line(), verticalLine = new Line();
 
         // 拖拽录制区域
         bool isDragging;
@@ -85,8 +85,8 @@ namespace IxveTor
             DataContext = ViewModel;
 
             // init
-            line_0.Stroke = line_1.Stroke = Brushes.Lime;
-            line_0.Cursor = line_1.Cursor = Cursors.Cross;
+            horizontalLine.Stroke = verticalLine.Stroke = Brushes.Lime;
+            horizontalLine.Cursor = verticalLine.Cursor = Cursors.Cross;
 
             // 绘图画布
             PaintManager.Current.ActiveCanvas = PainterCanvas;
@@ -148,8 +148,8 @@ namespace IxveTor
                 // 恢复原始的指定区域
                 saveDeviceRect = DeviceRecordingRect;
 
-                PainterCanvas.Children.Add(line_0);
-                PainterCanvas.Children.Add(line_1);
+                PainterCanvas.Children.Add(horizontalLine);
+                PainterCanvas.Children.Add(verticalLine);
             }
             else if (recordMethod < AreaSelectMode.Around_Last)
             {
@@ -183,10 +183,10 @@ namespace IxveTor
             Height = rect.Height;
 
             // fix topleft line
-            line_0.X1 = rect.Left;
-            line_0.X2 = rect.Right - rect.Left;
-            line_1.Y1 = rect.Top;
-            line_1.Y2 = rect.Bottom - rect.Top;
+            horizontalLine.X1 = rect.Left;
+            horizontalLine.X2 = rect.Right - rect.Left;
+            verticalLine.Y1 = rect.Top;
+            verticalLine.Y2 = rect.Bottom - rect.Top;
         }
 
         /// <summary>
@@ -268,8 +268,8 @@ namespace IxveTor
                     UpdateMagnifierBmp(pixelPt, screenPos);
 
                     // 根据 client 大小取屏幕点自适应
-                    line_0.Y1 = line_0.Y2 = screenPos.Y;
-                    line_1.X1 = line_1.X2 = screenPos.X;
+                    horizontalLine.Y1 = horizontalLine.Y2 = screenPos.Y;
+                    verticalLine.X1 = verticalLine.X2 = screenPos.X;
                 }
             }
         }
@@ -323,8 +323,8 @@ namespace IxveTor
                     ImgMagnifier.Visibility = Visibility.Visible;
                     UpdateMagnifierBmp(pixelPt, screenPos);
 
-                    line_0.Y1 = line_0.Y2 = screenPos.Y;
-                    line_1.X1 = line_1.X2 = screenPos.X;
+                    horizontalLine.Y1 = horizontalLine.Y2 = screenPos.Y;
+                    verticalLine.X1 = verticalLine.X2 = screenPos.X;
                 }
                 #endregion
             }
@@ -373,22 +373,20 @@ namespace IxveTor
             }
             else if (isDragging || isResizing)
             {
-                Point pixelPt = pixelPoint;
-
                 // 在 Normal 模式下停留过才释放 Magnifier，而 Resizing 模式不会。
                 if (isDragging)
                 {
                     screenImg?.Dispose();
                     screenImg = null;
                     ImgMagnifier.Visibility = Visibility.Collapsed;
-                    PainterCanvas.Children.Remove(line_0);
-                    PainterCanvas.Children.Remove(line_1);
+                    PainterCanvas.Children.Remove(horizontalLine);
+                    PainterCanvas.Children.Remove(verticalLine);
                 }
 
                 #region 录制区域
-                if (!IsTinyMove(startPoint, pixelPt))
+                if (!IsTinyMove(startPoint, pixelPoint))
                 {
-                    Rect rect = ScreenManager.LogicalToDevice(GetDragRect(startPoint, pixelPt));
+                    Rect rect = ScreenManager.LogicalToDevice(GetDragRect(startPoint, pixelPoint));
                     DeviceRecordingRect = ScreenManager.MoveToSingleScreen(rect, false);
                     UpdateRecordingRect(DeviceRecordingRect, CoordinateMode.Physical, false);
                 }
@@ -418,8 +416,8 @@ namespace IxveTor
                 screenImg?.Dispose();
                 screenImg = null;
                 ImgMagnifier.Visibility = Visibility.Collapsed;
-                PainterCanvas.Children.Remove(line_0);
-                PainterCanvas.Children.Remove(line_1);
+                PainterCanvas.Children.Remove(horizontalLine);
+                PainterCanvas.Children.Remove(verticalLine);
             }
 
             ViewModel.SetResizingMode(false);
@@ -603,10 +601,8 @@ namespace IxveTor
             {
                 Rect tryMoveRect = DeviceRecordingRect;
 
-                Point pt = pixelPoint;
-
-                Vector move = ScreenManager.LogicalToDevice(pt - lastPoint, pt);
-                lastPoint = pt;
+                Vector move = ScreenManager.LogicalToDevice(pixelPoint - lastPoint, pixelPoint);
+                lastPoint = pixelPoint;
                 tryMoveRect.Offset(move);
 
                 Rect rcWork = ScreenManager.VirtualPhysicalScreen;
@@ -614,7 +610,7 @@ namespace IxveTor
                 if (ViewModel.RecordingOrPaused)
                 {
                     // 录制过程或暂停过程限制于所在的屏幕
-                    IxveTor.Native.ScreenInfo screen = ScreenManager.GetScreenByPoint(pt, CoordinateMode.Logical);
+                    IxveTor.Native.ScreenInfo screen = ScreenManager.GetScreenByPoint(pixelPoint, CoordinateMode.Logical);
                     rcWork = screen.NativeArea.ToRect();
                 }
 
@@ -657,7 +653,7 @@ namespace IxveTor
         public bool StartHookMouse()
         {
             // 校验或者初始化指定区域框
-            bool specified = mainWindow.ViewModel.IsAround;
+            bool isAround = mainWindow.ViewModel.IsAround;
             if (mouseHookHelper == null)
             {
                 mouseHookHelper = new MouseHookHelper();
@@ -669,7 +665,7 @@ namespace IxveTor
             if (mouseHookHelper.Hooked)
                 return true;
 
-            if (specified)
+            if (isAround)
             {
                 Point mousePos = new Point(System.Windows.Forms.Control.MousePosition.X, System.Windows.Forms.Control.MousePosition.Y);
                 RecordManager.Current.RecordingRect = GetAroundRect(mousePos);
@@ -703,8 +699,8 @@ namespace IxveTor
             // 指定窗口录制模式下主控制线程同步新位置
             if (ViewModel.UIStatus == RecordingUIStatus.Recording && mainWindow.ViewModel.IsAround)
             {
-                Rect arndRect = GetAroundRect(new Point(X, Y));
-                RecordManager.Current.MoveRecordingRect(arndRect);
+                Rect aroundRect = GetAroundRect(new Point(X, Y));
+                RecordManager.Current.MoveRecordingRect(aroundRect);
             }
         }
 

@@ -25,7 +25,7 @@ namespace IxveTor
         internal static extern void SetCaptureRegionDx(int screenLeft, int screenTop, int screenID);
 
         [DllImport("IxveTor.Core.dll", EntryPoint = "SetCaptureCursor")]
-        internal static extern void SetCaptureCursor(bool captureCusor);
+        internal static extern void SetCaptureCursor(bool captureCursor);
 
         [DllImport("IxveTor.Core.dll", EntryPoint = "SetVideoCaptureQuality")]
         internal static extern void SetVideoCaptureQuality(int frameRate, int quality);
@@ -110,7 +110,7 @@ namespace IxveTor
         internal static extern bool UnregisterHotKey(IntPtr hWnd, int id);
 
         [DllImport("PowrProf.dll", EntryPoint = "SetSuspendState")]
-        static internal extern bool SetSuspendState(bool hiberate, bool forceCritical,
+        static internal extern bool SetSuspendState(bool hibernate, bool forceCritical,
            bool disableWakeEvent);
 
         [DllImport("shell32.dll", EntryPoint = "ShellExecuteW", CharSet = CharSet.Unicode)]

@@ -426,8 +426,7 @@ namespace IxveTor
                         {
                             curClip = pe.ClipStack.Peek();
                         }
-                        Geometry eraler = et.ClipGeometry;
-                        Geometry newClip = Geometry.Combine(curClip, eraler, GeometryCombineMode.Exclude, null);
+                        Geometry newClip = Geometry.Combine(curClip, et.ClipGeometry, GeometryCombineMode.Exclude, null);
                         ApplyElementClip(pe.Element, newClip);
                         pe.ClipStack.Push(newClip);
                     }

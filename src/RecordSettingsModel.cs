@@ -12,7 +12,7 @@ namespace IxveTor
         public static RecordSettingsModel Current { get; private set; }
 
         public VideoCodec VideoCodec { get; set; }
-        public AudioCodec AudeoCodec { get; set; }
+        public AudioCodec AudioCodec { get; set; }
         public ScreenshotFormat ScreenshotFormat { get; set; }
         public int VideoFPS { get; set; }
         public bool ScreenshotToClipboard { get; set; }
@@ -41,7 +41,7 @@ namespace IxveTor
             Current = new RecordSettingsModel
             {
                 VideoCodec = s.VideoCodec,
-                AudeoCodec = s.AudioCodec,
+                AudioCodec = s.AudioCodec,
                 ScreenshotFormat = s.ScreenshotFormat,
                 VideoFPS = s.VideoFPS,
                 ScreenshotToClipboard = s.ScreenshotToClipboard,
@@ -65,7 +65,7 @@ namespace IxveTor
             var s = AppRecSettings.Settings;
             var m = Current;
             s.VideoCodec = m.VideoCodec;
-            s.AudioCodec = m.AudeoCodec;
+            s.AudioCodec = m.AudioCodec;
             s.ScreenshotFormat = m.ScreenshotFormat;
             s.VideoFPS = m.VideoFPS;
             s.ScreenshotToClipboard = m.ScreenshotToClipboard;

@@ -52,7 +52,7 @@ namespace IxveTor
             ComboVideoCodec.SelectedIndex = (int)(RecordSettingsModel.Current.VideoCodec);
 
             Array.ForEach<string>(EnumHelper.GetEnumDescriptions<AudioCodec>(), o => ComboAudioCodec.Items.Add(o));
-            ComboAudioCodec.SelectedIndex = (int)(RecordSettingsModel.Current.AudeoCodec);
+            ComboAudioCodec.SelectedIndex = (int)(RecordSettingsModel.Current.AudioCodec);
 
             Array.ForEach<string>(EnumHelper.GetEnumDescriptions<ScreenshotFormat>(), o => ComboScreenshotFormat.Items.Add(o));
             ComboScreenshotFormat.SelectedIndex = (int)(RecordSettingsModel.Current.ScreenshotFormat);
@@ -140,7 +140,7 @@ namespace IxveTor
 
         private void ComboAudioCodec_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            RecordSettingsModel.Current.AudeoCodec = (AudioCodec)ComboAudioCodec.SelectedIndex;
+            RecordSettingsModel.Current.AudioCodec = (AudioCodec)ComboAudioCodec.SelectedIndex;
         }
 
         private void ComboScreenshotFormat_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -34,11 +34,11 @@ namespace IxveTor
             // in that case this process does not gain ownership.
             if (!onlyInstance)
             {
-                Process thisProc = RunningInstance();
+                Process runningProc = RunningInstance();
                 // When no other process with a main window handle is found, the existing window is
                 // looked up by its title instead.
-                if (thisProc != null && thisProc.MainWindowHandle != System.IntPtr.Zero)
-                    NativeMethods.BringOutExistInstance(thisProc);
+                if (runningProc != null && runningProc.MainWindowHandle != System.IntPtr.Zero)
+                    NativeMethods.BringOutExistInstance(runningProc);
                 else
                     NativeMethods.BringOutExistWindowByName("PrireVel Screen Recorder");
             }

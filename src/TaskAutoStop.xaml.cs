@@ -59,7 +59,7 @@ namespace IxveTor
             }
         }
 
-        public RecordingCompleteAction CompleAction
+        public RecordingCompleteAction CompleteAction
         {
             get
             {

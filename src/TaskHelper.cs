@@ -10,35 +10,35 @@ namespace IxveTor
 {
     public static class TaskHelper
     {
-        public static Task Run(Action thread, Action completed)
+        public static Task Run(Action action, Action completed)
         {
-            // completed runs once thread ends, whether it finished or threw, and is scheduled on
+            // completed runs once action ends, whether it finished or threw, and is scheduled on
             // TaskScheduler.Current as seen by the caller.
-            return Run(thread).ContinueWith(task => { completed(); }, TaskScheduler.Current);
+            return Run(action).ContinueWith(task => { completed(); }, TaskScheduler.Current);
         }
 
         /// <summary>
         /// Delay before run the task
         /// </summary>
-        public static void RunDelayed(Action thread, int delay)
+        public static void RunDelayed(Action action, int delay)
         {
-            // The sleep runs inside a started task, and thread then runs as its continuation. A
-            // delay of zero or less runs thread at once on the calling thread.
+            // The sleep runs inside a started task, and action then runs as its continuation. A
+            // delay of zero or less runs action at once on the calling thread.
             if (delay > 0)
             {
-                Run(() => { Thread.Sleep(delay); }, thread);
+                Run(() => { Thread.Sleep(delay); }, action);
             }
             else
             {
-                thread();
+                action();
             }
         }
 
-        public static Task Run(Action thread)
+        public static Task Run(Action action)
         {
             // StartNew uses TaskScheduler.Current, so a call made from inside a task running on
             // another scheduler starts the action on that scheduler.
-            return Task.Factory.StartNew(thread);
+            return Task.Factory.StartNew(action);
         }
     }
 }

@@ -186,16 +186,16 @@ namespace IxveTor
                 this.LabelDownload.Content = string.Format("{0}: {1} / {2}", this.status, this.totalBytes, this.totalBytes);
                 this.ProgressDownload.Value = 100.0;
             });
-            string text = Path.Combine(Path.GetDirectoryName(this.localTempPath), "IxveTorInstaller.exe");
+            string installerPath = Path.Combine(Path.GetDirectoryName(this.localTempPath), "IxveTorInstaller.exe");
             try
             {
-                File.Delete(text);
-                File.Move(this.localTempPath, text);
+                File.Delete(installerPath);
+                File.Move(this.localTempPath, installerPath);
                 base.Dispatcher.Invoke(delegate
                 {
                     AvalonDialog.ShowResourceMessage("DownloadComplete");
                 });
-                System.Diagnostics.Process.Start(text);
+                System.Diagnostics.Process.Start(installerPath);
                 base.Dispatcher.Invoke(delegate
                 {
                     this.ParentDialog.CloseCommand.Execute(MessageBoxResult.No);
