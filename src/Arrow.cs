@@ -12,7 +12,7 @@ namespace IxveTor
     {
         public static readonly DependencyProperty X1Property =
                     DependencyProperty.Register("X1", typeof(double),
-                     typeof(Arrow), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Arrow), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double X1
@@ -23,7 +23,7 @@ namespace IxveTor
 
         public static readonly DependencyProperty Y1Property =
                     DependencyProperty.Register("Y1", typeof(double),
-                     typeof(Arrow), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Arrow), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double Y1
@@ -34,7 +34,7 @@ namespace IxveTor
 
         public static readonly DependencyProperty X2Property =
                     DependencyProperty.Register("X2", typeof(double),
-                     typeof(Arrow), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Arrow), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double X2
@@ -45,7 +45,7 @@ namespace IxveTor
 
         public static readonly DependencyProperty Y2Property =
                     DependencyProperty.Register("Y2", typeof(double),
-                     typeof(Arrow), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Arrow), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double Y2

@@ -86,7 +86,7 @@ namespace IxveTor
         {
             if (Logger != null)
                 Logger.WriteException(exception, message);
-            SendOnlineLog(exception.ToString(), 1);
+            SendOnlineLog(exception, 1);
         }
 
         public static void WriteException(Exception exception, string message = "Exception")

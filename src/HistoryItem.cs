@@ -82,11 +82,11 @@ namespace IxveTor
         /// </summary>
         private string ConvertFileSize(long size)
         {
-            if (size > (long)(1024 * 1024 * 1024))//GB
+            if (size > 1024 * 1024 * 1024)//GB
             {
                 return string.Format("{0:F2} GB", 1.0 * size / (1024 * 1024 * 1024));
             }
-            else if (size > (long)(1024 * 1024))//MB
+            else if (size > 1024 * 1024)//MB
             {
                 return string.Format("{0:F2} MB", 1.0 * size / (1024 * 1024));
             }

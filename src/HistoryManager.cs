@@ -63,10 +63,9 @@ namespace IxveTor
                                 // XNode.ReadFrom consumes the whole element and leaves the reader
                                 // on the node after it. This branch must therefore not also call
                                 // Read, or the next sibling item would be skipped.
-                                if ((XNode.ReadFrom(reader) as XElement) is XElement element)
+                                if (XNode.ReadFrom(reader) is XElement element)
                                 {
-                                    HistoryItem item = ParseHistoryItem(element);
-                                    ret.Add(item);
+                                    ret.Add(ParseHistoryItem(element));
                                 }
                             }
                             else
@@ -241,9 +240,7 @@ namespace IxveTor
             string readed = "0";
             int recType = 0;
 
-            var items = element.Elements();
-
-            foreach (var c in items)
+            foreach (var c in element.Elements())
             {
                 switch (c.Name.LocalName)
                 {

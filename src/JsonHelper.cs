@@ -20,8 +20,7 @@ namespace IxveTor
             using (MemoryStream ms = new MemoryStream())
             {
                 ser.WriteObject(ms, t);
-                string jsonString = Encoding.UTF8.GetString(ms.ToArray());
-                return jsonString;
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
 
@@ -32,8 +31,7 @@ namespace IxveTor
             {
                 // Malformed JSON throws here rather than returning null; LoadSettings catches that
                 // exception.
-                T obj = (T)ser.ReadObject(ms);
-                return obj;
+                return (T)ser.ReadObject(ms);
             }
         }
 

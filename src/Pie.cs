@@ -9,7 +9,7 @@ namespace IxveTor
     {
         public static readonly DependencyProperty CenterXProperty =
                     DependencyProperty.Register("CenterX", typeof(double),
-                     typeof(Pie), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Pie), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double CenterX
@@ -20,7 +20,7 @@ namespace IxveTor
 
         public static readonly DependencyProperty CenterYProperty =
                     DependencyProperty.Register("CenterY", typeof(double),
-                     typeof(Pie), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Pie), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double CenterY
@@ -32,7 +32,7 @@ namespace IxveTor
 
         public static readonly DependencyProperty RadiusProperty =
                     DependencyProperty.Register("Radius", typeof(double),
-                     typeof(Pie), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Pie), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double Radius
@@ -43,7 +43,7 @@ namespace IxveTor
 
         public static readonly DependencyProperty AngleProperty =
                     DependencyProperty.Register("Angle", typeof(double),
-                     typeof(Pie), new FrameworkPropertyMetadata((double)0.0,
+                     typeof(Pie), new FrameworkPropertyMetadata(0.0,
                       FrameworkPropertyMetadataOptions.AffectsRender));
 
         public double Angle

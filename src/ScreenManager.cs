@@ -226,7 +226,7 @@ namespace IxveTor
         /// </summary>
         private static double ScaleCoordinate(double val, ScreenInfo screen, bool isHoriz, bool toDevice)
         {
-            double scale = toDevice ? ((double)screen.Scaling / 100) : (100.0 / (double)screen.Scaling);
+            double scale = toDevice ? ((double)screen.Scaling / 100) : (100.0 / screen.Scaling);
             double monitorBase, actualMin, actualMax, sourceMax;
 
             // monitorBase and actualMax are the destination area's min and max edges on the chosen

@@ -164,8 +164,7 @@ namespace IxveTor
 
         private void OnRefreshVol(object sender, EventArgs e)
         {
-            int vol = RecordManager.GetCurrentMicrophoneVolumePeak();
-            ProgressMicVolume.Value = vol;
+            ProgressMicVolume.Value = RecordManager.GetCurrentMicrophoneVolumePeak();
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -76,11 +76,11 @@ namespace IxveTor
             int keyCode = KeyInterop.VirtualKeyFromKey(e.Key == Key.System ? e.SystemKey : e.Key);
 
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
-                keyCode += 0x00020000;
+                keyCode += (int)System.Windows.Forms.Keys.Control;
             if ((Keyboard.Modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
-                keyCode += 0x00040000;
+                keyCode += (int)System.Windows.Forms.Keys.Alt;
             if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
-                keyCode += 0x00010000;
+                keyCode += (int)System.Windows.Forms.Keys.Shift;
 
             var key = (System.Windows.Forms.Keys)keyCode;
             var targetTextBox = sender as TextBox;

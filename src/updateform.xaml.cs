@@ -117,17 +117,11 @@ namespace IxveTor
         private void StartTimerOnTick(object sender)
         {
             TimeSpan timeSpan = DateTime.Now - this.startTime;
-            this.speed = (timeSpan.TotalSeconds < 1) ? this.receivedBytes : ((double)this.receivedBytes * 1.0 / timeSpan.TotalSeconds);
+            this.speed = (timeSpan.TotalSeconds < 1) ? this.receivedBytes : (this.receivedBytes / timeSpan.TotalSeconds);
             base.Dispatcher.Invoke(delegate
             {
-                this.LabelDownload.Content = string.Format("{0}: {1} / {2} {3}", new object[]
-                {
-                    this.status,
-                    this.receivedBytes,
-                    this.totalBytes,
-                    this.GetSpeedStr()
-                });
-                this.ProgressDownload.Value = this.totalBytes > 0 ? (double)(this.receivedBytes * 100L / this.totalBytes) : 0.0;
+                this.LabelDownload.Content = string.Format("{0}: {1} / {2} {3}", this.status, this.receivedBytes, this.totalBytes, this.GetSpeedStr());
+                this.ProgressDownload.Value = this.totalBytes > 0 ? this.receivedBytes * 100L / this.totalBytes : 0.0;
             });
         }
 
