@@ -702,11 +702,11 @@ namespace IxveTor
                     if (RecordingMode == RecordingMode.Video)
                     {
                         var selectedRect = mainWindow.MaskWin.DeviceRecordingRect;
-                        AddToHistory(newFileName, recordManager.RecordDuration, selectedRect, 0);
+                        AddToHistory(newFileName, recordManager.RecordDuration, selectedRect, (int)RecentListType.Videos);
                     }
                     else
                     {
-                        AddToHistory(newFileName, recordManager.RecordDuration, Rect.Empty, 1);
+                        AddToHistory(newFileName, recordManager.RecordDuration, Rect.Empty, (int)RecentListType.Audios);
                     }
                 }
             }
@@ -795,7 +795,7 @@ namespace IxveTor
             var onlineLogString = "Complete recording" + ", ";
             switch (recType)
             {
-                case 0:
+                case (int)RecentListType.Videos:
                     onlineLogString += $"format v{fileExt}, ";
                     if (!IsAround)
                     {
@@ -809,11 +809,11 @@ namespace IxveTor
                     }    
             		onlineLogString += "duration " + duration.ToString("hh\\:mm\\:ss");
                     break;
-                case 1:
+                case (int)RecentListType.Audios:
                     onlineLogString += $"format a{fileExt}, ";
                     onlineLogString += "duration " + duration.ToString("hh\\:mm\\:ss");
                     break;
-                case 2:
+                case (int)RecentListType.Screenshots:
                     onlineLogString += $"format s{fileExt}, ";
                     onlineLogString += $"size {resolution}";
                     break;
@@ -968,9 +968,9 @@ namespace IxveTor
             }
         }
 
-        IEnumerable<HistoryItem> VideoItems => historyItems.Where(item => item.RecType == 0);
-        IEnumerable<HistoryItem> AudioItems => historyItems.Where(item => item.RecType == 1);
-        IEnumerable<HistoryItem> ScreenShotItems => historyItems.Where(item => item.RecType == 2);
+        IEnumerable<HistoryItem> VideoItems => historyItems.Where(item => item.RecType == (int)RecentListType.Videos);
+        IEnumerable<HistoryItem> AudioItems => historyItems.Where(item => item.RecType == (int)RecentListType.Audios);
+        IEnumerable<HistoryItem> ScreenShotItems => historyItems.Where(item => item.RecType == (int)RecentListType.Screenshots);
 
         public IEnumerable<HistoryItem> RecentItems
         {
@@ -1117,7 +1117,7 @@ namespace IxveTor
                     screenShotBitmap.Save(path, format);
                     screenShotBitmap.Dispose();
 
-                    AddToHistory(path, TimeSpan.MinValue, selectedRect, 2);
+                    AddToHistory(path, TimeSpan.MinValue, selectedRect, (int)RecentListType.Screenshots);
                     OnPropertyChanged("RecentItems");
 
                     CancelPainting();

@@ -397,8 +397,8 @@ namespace IxveTor
                 else
                 {
                     ActiveCanvas.Children.Remove(paintTool.GetUIElement());
-                    PaintElement ele = paintElements.Find((pele) => { return pele.Element == paintTool.GetUIElement(); });
-                    paintElements.Remove(ele);
+                    PaintElement paintElement = paintElements.Find((pe) => { return pe.Element == paintTool.GetUIElement(); });
+                    paintElements.Remove(paintElement);
                 }
                 redoTools.Push(paintTool);
             }
