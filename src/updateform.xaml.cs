@@ -90,7 +90,7 @@ namespace IxveTor
             this.localTempPath = Path.GetTempFileName();
             this.startTime = DateTime.Now;
             this.status = ResourceStringHelper.GetResourceString("Downloading");
-            if (this.retryCount < 1 || this.startTimer == null)
+            if (this.startTimer == null)
             {
                 this.PanelDownload.Visibility = System.Windows.Visibility.Visible;
                 this.startTimer = new Timer(new TimerCallback(this.StartTimerOnTick), null, 0, 1000);
